@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace Pelmenia.Dash.FileService;
+
+public class FileServiceApplicationContractsModule : AbpModule
+{
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Application.Services;
+
+namespace Pelmenia.Dash.FileService;
+
+public interface IFileCategoryAppService : IApplicationService
+{
+}

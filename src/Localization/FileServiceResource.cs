@@ -1,0 +1,5 @@
+namespace Pelmenia.Dash.FileService.Localization;
+
+public class FileServiceResource
+{
+}
