@@ -1,9 +1,6 @@
-using Volo.Abp.Application.Dtos;
-
 namespace Pelmenia.Dash.FileService.Dtos;
 
-public class FileCategoryDto : EntityDto<long>
+public class FileCategoryDto : CreateUpdateFileCategoryDto
 {
-    public string Name { get; set; }
-    public long? CategoryParentId { get; set; }
+    public long Id { get; set; }
 }
