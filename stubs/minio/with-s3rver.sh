@@ -7,9 +7,9 @@ here=$(cd "$(dirname "$0")" && pwd)
 data=$(mktemp -d)
 "$here/node_modules/.bin/s3rver" -d "$data" -a 127.0.0.1 -p 9000 --silent --configure-bucket dash &
 server=$!
-until (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null; do sleep 0.2; done
+trap 'kill $server; rm -rf "$data"' EXIT
+for _ in $(seq 150); do
+  (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null && break
+  sleep 0.2
+done
 "$@"
-code=$?
-kill $server
-rm -rf "$data"
-exit $code
