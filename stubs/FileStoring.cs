@@ -71,7 +71,8 @@ public class FileProviderDownloadArgs : FileProviderArgs
 }
 
 /// <summary>
-/// The link expires at the given time, in an hour when none is given.
+/// The link expires at the given time, in an hour when none is given; checkFileExist is taken as
+/// the callers give it, and the object is not looked up first.
 /// </summary>
 public class FileProviderAccessArgs : FileProviderArgs
 {
