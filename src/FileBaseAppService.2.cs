@@ -169,26 +169,28 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
     [UnitOfWork]
     public async Task<FileBaseDto> SaveAsync(CreateUpdateFileBaseDto input)
     {
+        long versionNo = 0;
+
+        // The match uses the client's raw name.
+        var versions = await _versionRepository.GetListAsync(p => p.OriginalFile == input.FileStreamContent.FileName
+            && p.ObjectId == input.ObjectId
+            && p.ObjectType == input.ObjectType).ConfigureAwait(false);
+
         //save in bucket
 
         var currentContainerConfiguration = _configurationProvider.Get("minio-container");
 
-        // Stripping directories means "a\\b.txt" and "b.txt" share a storage name, so a later
-        // upload can replace an earlier object.
-        var storageFileName = GetStorageFileName(input.FileStreamContent.FileName);
+        // A repeat upload keeps its record's storage name; a first upload gets a GUID name with the
+        // extension, so two records never share an object.
+        var storageFileName = versions?.OrderByDescending(p => p.VersionNo).FirstOrDefault()?.FileName
+            ?? GuidGenerator.Create().ToString("N") + Path.GetExtension(GetStorageFileName(input.FileStreamContent.FileName));
 
+        // The trailing true lets a repeat upload replace the object under its existing name.
         var fileUpload = new FileProviderSaveArgs("FileService", currentContainerConfiguration,
-            storageFileName, input.FileStreamContent.GetStream(), Path.GetExtension(storageFileName));
+            storageFileName, input.FileStreamContent.GetStream(), Path.GetExtension(storageFileName), true);
         // The object is saved before any row is written, so a failed insert leaves an object with
         // no row.
         var objectKey = await _fileProvider.SaveAsync(fileUpload).ConfigureAwait(false);
-
-        long versionNo = 0;
-
-        // The match uses the client's raw name, while FileName stores the stripped name.
-        var versions = await _versionRepository.GetListAsync(p => p.OriginalFile == input.FileStreamContent.FileName
-            && p.ObjectId == input.ObjectId
-            && p.ObjectType == input.ObjectType).ConfigureAwait(false);
 
         if (versions != null && versions.Count > 0)
         {
@@ -206,7 +208,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
             // AddFileVersion reads the number from the DTO, so it must be set before the call.
             input.LatestFileVersionNo = latestVersion.VersionNo + 1;
 
-            await AddFileVersion(currentRecord.Id, objectKey, input).ConfigureAwait(false);
+            await AddFileVersion(currentRecord.Id, objectKey, storageFileName, input).ConfigureAwait(false);
 
             return _mapper.Map<FileBase, FileBaseDto>(currentRecord);
         }
@@ -218,7 +220,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         var savedFile = await _repository.InsertAsync(file, true).ConfigureAwait(false);
 
-        await AddFileVersion(savedFile.Id, objectKey, input).ConfigureAwait(false);
+        await AddFileVersion(savedFile.Id, objectKey, storageFileName, input).ConfigureAwait(false);
 
         return _mapper.Map<FileBase, FileBaseDto>(savedFile);
     }
@@ -227,13 +229,13 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
     /// Requires LatestFileVersionNo and ContentLength to have values; reading .Value otherwise
     /// throws InvalidOperationException.
     /// </summary>
-    private async Task AddFileVersion(long fileId, string objectKey, CreateUpdateFileBaseDto input)
+    private async Task AddFileVersion(long fileId, string objectKey, string storageFileName, CreateUpdateFileBaseDto input)
     {
         var version = new FileVersion()
         {
             FileId = fileId,
             VersionNo = input.LatestFileVersionNo.Value,
-            FileName = GetStorageFileName(input.FileStreamContent.FileName),
+            FileName = storageFileName,
             OriginalFile = input.FileStreamContent.FileName,
             FileSize = input.FileStreamContent.ContentLength.Value,
             Status = "active",
