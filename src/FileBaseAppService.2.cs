@@ -50,19 +50,19 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         // Any missing, null or empty version list is reported as a missing file, not as a missing
         // version.
-        var latestVersions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
+        var versions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
 
-        if (latestVersions == null)
+        if (versions == null)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        if (latestVersions.Count == 0)
+        if (versions.Count == 0)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var currentVersion = latestVersions.OrderByDescending(p => p.VersionNo).FirstOrDefault();
+        var currentVersion = versions.OrderByDescending(p => p.VersionNo).FirstOrDefault();
 
         if (currentVersion == null)
         {
@@ -73,14 +73,14 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         // Only the newest version's object is named for deletion; objects of older versions are
         // not removed here.
-        var fileDownLoad = new FileProviderDeleteArgs("FileService", currentContainerConfiguration, currentVersion.FileName);
+        var fileProviderDeleteArgs = new FileProviderDeleteArgs("FileService", currentContainerConfiguration, currentVersion.FileName);
         await _repository.DeleteAsync(id).ConfigureAwait(false);
 
         // The storage delete runs last, so a failure in the row deletes leaves the object in
         // place.
-        await _versionRepository.DeleteManyAsync(latestVersions.Select(p => p.Id)).ConfigureAwait(false);
+        await _versionRepository.DeleteManyAsync(versions.Select(p => p.Id)).ConfigureAwait(false);
 
-        await _fileProvider.DeleteAsync(fileDownLoad).ConfigureAwait(false);
+        await _fileProvider.DeleteAsync(fileProviderDeleteArgs).ConfigureAwait(false);
     }
 
     [Authorize("FileService.FileBase")]
@@ -95,19 +95,19 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var latestVersions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
+        var versions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
 
-        if (latestVersions == null)
+        if (versions == null)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        if (latestVersions.Count == 0)
+        if (versions.Count == 0)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var currentVersion = latestVersions
+        var currentVersion = versions
             .OrderByDescending(p => p.VersionNo).FirstOrDefault();
 
         if (currentVersion == null)
@@ -117,9 +117,9 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         var currentContainerConfiguration = _configurationProvider.Get("minio-container");
 
-        var fileDownLoad = new FileProviderDownloadArgs("FileService", currentContainerConfiguration, currentVersion.FileName, GetStorageFileName(currentVersion.FileName));
+        var fileProviderDownloadArgs = new FileProviderDownloadArgs("FileService", currentContainerConfiguration, currentVersion.FileName, GetStorageFileName(currentVersion.FileName));
 
-        return await _fileProvider.DownloadAsync(fileDownLoad).ConfigureAwait(false);
+        return await _fileProvider.DownloadAsync(fileProviderDownloadArgs).ConfigureAwait(false);
     }
 
     [Authorize("FileService.FileBase.Create")]
@@ -134,19 +134,19 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var latestVersions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
+        var versions = await _versionRepository.GetListAsync(p => p.FileId == id).ConfigureAwait(false);
 
-        if (latestVersions == null)
+        if (versions == null)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        if (latestVersions.Count == 0)
+        if (versions.Count == 0)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var currentVersion = latestVersions.OrderByDescending(p => p.VersionNo).FirstOrDefault();
+        var currentVersion = versions.OrderByDescending(p => p.VersionNo).FirstOrDefault();
 
         if (currentVersion == null)
         {
@@ -155,9 +155,9 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         var currentContainerConfiguration = _configurationProvider.Get("minio-container");
 
-        var fileDownLoad = new FileProviderAccessArgs("FileService", currentContainerConfiguration, currentVersion.FileName);
+        var fileProviderAccessArgs = new FileProviderAccessArgs("FileService", currentContainerConfiguration, currentVersion.FileName);
 
-        return await _fileProvider.GetAccessUrlAsync(fileDownLoad).ConfigureAwait(false);
+        return await _fileProvider.GetAccessUrlAsync(fileProviderAccessArgs).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
         // Reads the version rows for all found ids in one query and splits them per record in
         // memory. For example, records 7 and 9 with rows for 7 at VersionNo 1 and 2 give record 7
         // both rows and record 9 an empty list.
-        var fileversions = await _versionRepository.GetListAsync(x => ids.Contains(x.FileId));
+        var fileVersions = await _versionRepository.GetListAsync(x => ids.Contains(x.FileId));
 
         var filesDto = files
                         .Select(x =>
@@ -73,7 +73,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
 
                             fileDto.FileVersions = ObjectMapper.Map<List<FileVersion>, List<FileVersionDto>>(
-                                                    fileversions
+                                                    fileVersions
                                                         .Where(s => s.FileId == fileDto.Id)
                                                         .ToList()
                             );
@@ -92,10 +92,10 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         // A record without version rows counts as not found, because only version rows hold the
         // storage object name that the delete needs.
-        var latestVersions = await _versionRepository.GetListAsync(p=> p.FileId == id)
+        var versions = await _versionRepository.GetListAsync(p=> p.FileId == id)
             ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
-        if (latestVersions.Count == 0)
+        if (versions.Count == 0)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
@@ -103,7 +103,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
         // The highest VersionNo row supplies the object name. SaveAsync reuses the first version's
         // FileName for every later upload of the same file, so all rows of a record normally point
         // at one storage object.
-        var latestVersion = latestVersions.OrderByDescending(p => p.VersionNo)?.FirstOrDefault()
+        var latestVersion = versions.OrderByDescending(p => p.VersionNo)?.FirstOrDefault()
                  ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
         var fileContainerConfiguration = _configurationProvider
@@ -121,7 +121,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
 
         await _versionRepository
                         .DeleteManyAsync(
-                latestVersions.Select(p => p.Id)
+                versions.Select(p => p.Id)
             ).ConfigureAwait(false);
 
         await _fileProvider
@@ -137,14 +137,14 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
                                            .ConfigureAwait(false)
                                            ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
-        var latestVersions = await _versionRepository.GetListAsync(p=> p.FileId == id)
+        var versions = await _versionRepository.GetListAsync(p=> p.FileId == id)
                              ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
-        if (latestVersions.Count == 0) {
+        if (versions.Count == 0) {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
         
-        var latestVersion = latestVersions.OrderByDescending(p => p.VersionNo)
+        var latestVersion = versions.OrderByDescending(p => p.VersionNo)
                                         ?.FirstOrDefault()
                                         ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
@@ -174,15 +174,15 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
                                    .ConfigureAwait(false)
                                    ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
-        var latestVersions = await _versionRepository.GetListAsync(p => p.FileId == id)
+        var versions = await _versionRepository.GetListAsync(p => p.FileId == id)
                             ?? throw new EntityNotFoundException(typeof(FileBase), id);
         
-        if (latestVersions.Count == 0)
+        if (versions.Count == 0)
         {
             throw new EntityNotFoundException(typeof(FileBase), id);
         }
 
-        var latestVersion = latestVersions.OrderByDescending(p => p.VersionNo)
+        var latestVersion = versions.OrderByDescending(p => p.VersionNo)
                                          ?.FirstOrDefault()
                                          ?? throw new EntityNotFoundException(typeof(FileBase), id);
 
