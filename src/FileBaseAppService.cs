@@ -57,19 +57,19 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
                               file.ObjectType == fileInput.ObjectType);
 
         var files = await AsyncExecuter
-            .ToListAsync(query.Select(file => new { file }));
+            .ToListAsync(query);
 
-        var ids = files.Select(p => p.file.Id);
+        var ids = files.Select(p => p.Id);
 
         // Reads the version rows for all found ids in one query and splits them per record in
         // memory. For example, records 7 and 9 with rows for 7 at VersionNo 1 and 2 give record 7
         // both rows and record 9 an empty list.
         var fileVersions = await _versionRepository.GetListAsync(x => ids.Contains(x.FileId));
 
-        var filesDto = files
+        return files
                         .Select(x =>
                         {
-                            FileBaseDto fileDto = ObjectMapper.Map<FileBase, FileBaseDto>(x.file);
+                            FileBaseDto fileDto = ObjectMapper.Map<FileBase, FileBaseDto>(x);
 
 
                             fileDto.FileVersions = ObjectMapper.Map<List<FileVersion>, List<FileVersionDto>>(
@@ -80,7 +80,6 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
                             return fileDto;
                         })
                         .ToList();
-        return filesDto;
     }
 
     [Authorize(FileServicePermissions.FileBase.Delete)]
