@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Pelmenia.Dash.FileService.Dtos;
+using Pelmenia.Dash.FileService.Permissions;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.ObjectMapping;
 using Volo.Abp.Uow;
@@ -36,7 +37,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
     /// Removes the file row, every version row and the newest stored object, all in one unit of
     /// work.
     /// </summary>
-    [Authorize("FileService.FileBase.Delete")]
+    [Authorize(FileServicePermissions.FileBase.Delete)]
     [UnitOfWork]
     public async Task DeleteAsync(long id)
     {
@@ -83,7 +84,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
         await _fileProvider.DeleteAsync(fileProviderDeleteArgs).ConfigureAwait(false);
     }
 
-    [Authorize("FileService.FileBase")]
+    [Authorize(FileServicePermissions.FileBase.Default)]
     [UnitOfWork]
     public async Task<bool> DownloadAsync(long id)
     {
@@ -122,7 +123,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
         return await _fileProvider.DownloadAsync(fileProviderDownloadArgs).ConfigureAwait(false);
     }
 
-    [Authorize("FileService.FileBase.Create")]
+    [Authorize(FileServicePermissions.FileBase.Create)]
     [UnitOfWork]
     public async Task<string> GetAccessUrlAsync(long id)
     {
@@ -165,7 +166,7 @@ public class FileBaseAppService : FileServiceAppService, IFileBaseAppService
     /// ObjectId and ObjectType adds version n+1 to the existing file; otherwise it creates a file
     /// at version 1.
     /// </summary>
-    [Authorize("FileService.FileBase.Create")]
+    [Authorize(FileServicePermissions.FileBase.Create)]
     [UnitOfWork]
     public async Task<FileBaseDto> SaveAsync(CreateUpdateFileBaseDto input)
     {
